@@ -26,7 +26,7 @@ namespace HActualizer
 
         private async void Button_Click(object sender, RoutedEventArgs e)
         {
-            var progress = new Progress<int>(value =>
+            IProgress<int> progress = new Progress<int>(value =>
             {
                 ProgressBar.Value = value;
             });
@@ -50,6 +50,7 @@ namespace HActualizer
                         progress.Report(30);
                         Thread.Sleep(1000);
 
+                        Directory.CreateDirectory(HActualizerPath);
                         client.DownloadFile("https://download.example/helper/" + verpath, filepath);
 
                         progress.Report(70);
