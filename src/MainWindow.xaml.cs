@@ -44,14 +44,12 @@ namespace HActualizer
                         }
                         string verpath = "Mirivio.Helper.Setup_" + arg + ".msi";
                         string filename = HActualizerPath + "\\" + verpath;
-                        string filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), filename);
-
 
                         progress.Report(30);
                         Thread.Sleep(1000);
 
                         Directory.CreateDirectory(HActualizerPath);
-                        client.DownloadFile("https://download.example/helper/" + verpath, filepath);
+                        client.DownloadFile("https://download.example/helper/" + verpath, filename);
 
                         progress.Report(70);
                         Thread.Sleep(1000);
