@@ -42,19 +42,19 @@ namespace HActualizer
                         {
                             throw new ArgumentException("Invalid version: " + arg);
                         }
-                        string verpath = "Mirivio.Helper.Setup_" + arg + ".msi";
-                        string filename = HActualizerPath + "\\" + verpath;
+                        string filename = "Mirivio.Helper.Setup_" + arg + ".msi";
+                        string filepath = HActualizerPath + "\\" + filename;
 
                         progress.Report(30);
                         Thread.Sleep(1000);
 
                         Directory.CreateDirectory(HActualizerPath);
-                        client.DownloadFile("https://download.example/helper/" + verpath, filename);
+                        client.DownloadFile("https://download.example/helper/" + filename, filepath);
 
                         progress.Report(70);
                         Thread.Sleep(1000);
 
-                        var command = "/C msiexec.exe /i \"" + filename + "\" /qn" + " && del /s \"" + HActualizerPath + "\\*.msi\"";
+                        var command = "/C msiexec.exe /i \"" + filepath + "\" /qn" + " && del /s \"" + HActualizerPath + "\\*.msi\"";
 
                         var api = new ProcessStartInfo("CMD", command) { Verb = "runas" };
                         Process.Start(api);
