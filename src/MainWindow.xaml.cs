@@ -54,7 +54,7 @@ namespace HActualizer
                         progress.Report(70);
                         Thread.Sleep(1000);
 
-                        var command = "/C msiexec.exe /i \"" + filepath + "\" /qn" + " && del /s \"" + HActualizerPath + "\\*.msi\"";
+                        var command = "/C msiexec.exe /i \"" + filepath + "\" /qn && del /s \"" + HActualizerPath + "\\*.msi\"";
 
                         var api = new ProcessStartInfo("CMD", command) { Verb = "runas" };
                         Process.Start(api);
