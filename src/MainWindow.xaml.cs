@@ -56,8 +56,8 @@ namespace HActualizer
 
                         var command = "/C msiexec.exe /i \"" + filepath + "\" /qn && del /s \"" + HActualizerPath + "\\*.msi\"";
 
-                        var api = new ProcessStartInfo("CMD", command) { Verb = "runas" };
-                        Process.Start(api);
+                        var startInfo = new ProcessStartInfo("CMD", command) { Verb = "runas" };
+                        Process.Start(startInfo);
 
                         progress.Report(90);
                         Thread.Sleep(500);
